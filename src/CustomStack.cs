@@ -14,6 +14,8 @@ using MelonLoader.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
+[assembly: MelonInfo(typeof(CustomStack.CustomStack), "CustomStack", "1.0.0", null)]
+
 namespace CustomStack
 {
     public class CustomStack : MelonMod
