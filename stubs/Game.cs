@@ -327,7 +327,9 @@ namespace Il2CppScheduleOne.UI
                 StartDragCash();
                 return;
             }
-            draggedAmount = slot.assignedSlot.Quantity;
+            // A right click drags one, and the scroll wheel sets how many.
+            customDragAmount = GameInput.GetButtonDown(GameInput.ButtonCode.SecondaryClick);
+            draggedAmount = customDragAmount ? 1 : slot.assignedSlot.Quantity;
             slot.IsBeingDragged = true;
         }
 
