@@ -131,7 +131,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        LeftShift = 304
+        LeftShift
     }
 
     public static class Input
