@@ -69,8 +69,23 @@ public class StationTests
 
         Assert.Equal(10, station.MaxMixQuantity);
         Assert.Equal(10, rack.ItemCapacity);
-        Object.Destroy(station.gameObject);
-        Object.Destroy(rack.gameObject);
+
+        try
+        {
+            // A change while they exist still reaches the configured ones.
+            Host.Edit("[CustomStack_Stations]\nMaxMixQuantity = 35\nDryingItemCapacity = 45\n");
+
+            Assert.Equal(35, _world.Station.MaxMixQuantity);
+            Assert.Equal(45, _world.Rack.ItemCapacity);
+            Assert.Equal(10, station.MaxMixQuantity);
+            Assert.Equal(10, rack.ItemCapacity);
+        }
+        finally
+        {
+            Object.Destroy(station.gameObject);
+            Object.Destroy(rack.gameObject);
+            Host.Edit("[CustomStack_Stations]\nMaxMixQuantity = 20\nDryingItemCapacity = 20\n");
+        }
     }
 
     [Fact]

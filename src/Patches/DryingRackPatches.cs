@@ -20,14 +20,16 @@ internal static class DryingRackPatches
     }
 
     /// <summary>
-    /// Applies current to every active rack, and x is unused. Racks created later get the value
-    /// from the Awake postfix.
+    /// Applies current to every active rack with a start-threshold configuration, and x is unused.
+    /// Racks created later get the value from the Awake postfix.
     /// </summary>
     internal static void ApplyCustomLimitRuntime(int x, int current)
     {
         var dryingRacks = Object.FindObjectsOfType<DryingRack>();
         foreach (var dryingRack in dryingRacks)
         {
+            if (dryingRack.stationConfiguration?.StartThreshold?.MaxValue == null) continue;
+
             dryingRack.ItemCapacity = current;
             dryingRack.stationConfiguration.StartThreshold.MaxValue = current;
         }

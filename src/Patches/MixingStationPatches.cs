@@ -20,14 +20,16 @@ internal static class MixingStationPatches
     }
     
     /// <summary>
-    /// Applies current to every active station, and x is unused. Stations initialized later get the
-    /// value from the postfix above.
+    /// Applies current to every active station with a start-threshold configuration, and x is
+    /// unused. Stations initialized later get the value from the postfix above.
     /// </summary>
     internal static void ApplyCustomLimitRuntime(int x, int current)
     {
         var mixingStations = Object.FindObjectsOfType<MixingStation>();
         foreach (var mixingStation in mixingStations)
         {
+            if (mixingStation.stationConfiguration?.StartThrehold?.MaxValue == null) continue;
+
             mixingStation.MaxMixQuantity = current;
             mixingStation.stationConfiguration.StartThrehold.MaxValue = current;
         }
