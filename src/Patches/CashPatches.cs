@@ -79,13 +79,13 @@ public static class CashPatches
             {
                 Logger.Debug("StartDragCash: quickmove slots found");
                 Debug.Log("Quick-moving " + __instance.draggedAmount + " items...");
-                var num = __instance.draggedCashAmount;
-                var num2 = 0f;
+                var cashToMove = __instance.draggedCashAmount;
+                var movedCash = 0f;
                 for (var j = 0; j < quickMoveSlots.Count; j++)
                 {
                     // Stops once at least draggedAmount (1) has been placed. A full target adds 0,
                     // so the loop goes on to the next slot.
-                    if (num2 >= __instance.draggedAmount)
+                    if (movedCash >= __instance.draggedAmount)
                     {
                         break;
                     }
@@ -100,16 +100,16 @@ public static class CashPatches
 
                         // The player's cash slot is bounded only by float.MaxValue; any other slot
                         // is bounded by CashItemLimit. Example: a target holding 700 of 1000 with
-                        // num 500 receives 300.
+                        // cashToMove 500 receives 300.
                         if (itemSlot.Is<CashSlot>(out _))
-                            cashCountToPut = Mathf.Min(num, float.MaxValue - replicatedCashInstance.Balance);
+                            cashCountToPut = Mathf.Min(cashToMove, float.MaxValue - replicatedCashInstance.Balance);
                         else
-                            cashCountToPut = Mathf.Min(num, CashItemLimit - replicatedCashInstance.Balance);
+                            cashCountToPut = Mathf.Min(cashToMove, CashItemLimit - replicatedCashInstance.Balance);
                         
                         replicatedCashInstance.ChangeBalance(cashCountToPut);
                         // The balance was changed in place, so the slot is replicated afterwards.
                         itemSlot.ReplicateStoredInstance();
-                        num2 += cashCountToPut;
+                        movedCash += cashCountToPut;
                     }
                     else
                     {
@@ -122,19 +122,19 @@ public static class CashPatches
                         // already keeps at or below CashItemLimit.
                         defaultCashInstance.SetBalance(__instance.draggedCashAmount);
                         itemSlot.SetStoredItem(defaultCashInstance);
-                        num2 += __instance.draggedCashAmount;
+                        movedCash += __instance.draggedCashAmount;
                     }
                 }
 
                 // The source is cleared only when the placed total reaches its balance; otherwise
                 // it keeps the remainder.
-                if (num2 >= cashInstance.Balance)
+                if (movedCash >= cashInstance.Balance)
                 {
                     __instance.draggedSlot.assignedSlot.ClearStoredInstance();
                 }
                 else
                 {
-                    cashInstance.ChangeBalance(-num2);
+                    cashInstance.ChangeBalance(-movedCash);
                     __instance.draggedSlot.assignedSlot.ReplicateStoredInstance();
                 }
             }
@@ -180,8 +180,8 @@ public static class CashPatches
             else
             {
                 Logger.Debug("StartDragCash: update cash balance display");
-                if (__instance.draggedSlot.ItemUI.Is(out ItemUI_Cash itemUI_Cash))
-                    itemUI_Cash.SetDisplayedBalance(cashInstance.Balance - __instance.draggedCashAmount);
+                if (__instance.draggedSlot.ItemUI.Is(out ItemUI_Cash cashItemUI))
+                    cashItemUI.SetDisplayedBalance(cashInstance.Balance - __instance.draggedCashAmount);
                 else
                     Logger.Debug("StartDragCash: draggedSlot is not ItemUI_Cash, cannot update balance display");
             }
@@ -223,24 +223,24 @@ public static class CashPatches
         // The hint animation is stopped and hidden whether or not the drop succeeds.
         Singleton<HUD>.Instance.CashSlotHintAnim.Stop();
         Singleton<HUD>.Instance.CashSlotHintAnimCanvasGroup.alpha = 0f;
-        var flag = false;
+        var canDrop = false;
         var assignedSlot = __instance.HoveredSlot?.assignedSlot;
         var assignedItemInstance = __instance.draggedSlot?.assignedSlot?.ItemInstance;
         // A drop is accepted only when every check passes and the hovered slot's filters accept
-        // the dragged instance; otherwise flag stays false and nothing moves.
+        // the dragged instance; otherwise canDrop stays false and nothing moves.
         if (__instance.CanDragFromSlot(__instance.draggedSlot) && __instance.HoveredSlot != null && __instance.CanCashBeDraggedIntoSlot(__instance.HoveredSlot) && assignedSlot != null && assignedItemInstance != null && !assignedSlot.IsLocked && !assignedSlot.IsAddLocked)
         {
             // Use reflection to call DoesItemMatchHardFilters and DoesItemMatchPlayerFilters
             var doesItemMatchHardFiltersMethod = assignedSlot.GetType().GetMethod("DoesItemMatchHardFilters");
             var doesItemMatchPlayerFiltersMethod = assignedSlot.GetType().GetMethod("DoesItemMatchPlayerFilters");
             // The hard/player pair is used only when both methods are found, and the combined
-            // method otherwise. With neither, flag stays false and the drop is refused.
+            // method otherwise. With neither, canDrop stays false and the drop is refused.
             if (doesItemMatchHardFiltersMethod != null && doesItemMatchPlayerFiltersMethod != null)
             {
                 // Invoke both methods and combine results
                 var hardFiltersResult = (bool)doesItemMatchHardFiltersMethod.Invoke(assignedSlot, new[] { assignedItemInstance });
                 var playerFiltersResult = (bool)doesItemMatchPlayerFiltersMethod.Invoke(assignedSlot, new[] { assignedItemInstance });
-                flag = hardFiltersResult && playerFiltersResult;
+                canDrop = hardFiltersResult && playerFiltersResult;
             }
             else
             {
@@ -248,11 +248,11 @@ public static class CashPatches
                 var doesItemMatchFiltersMethod = assignedSlot.GetType().GetMethod("DoesItemMatchFilters");
                 if (doesItemMatchFiltersMethod != null)
                 {
-                    flag = (bool)doesItemMatchFiltersMethod.Invoke(assignedSlot, new[] { assignedItemInstance });
+                    canDrop = (bool)doesItemMatchFiltersMethod.Invoke(assignedSlot, new[] { assignedItemInstance });
                 }
             }
         }
-        if (flag)
+        if (canDrop)
         {
             // A drop on a hotbar slot other than the cash slot goes to the player's cash slot
             // instead.
@@ -261,12 +261,12 @@ public static class CashPatches
                 __instance.HoveredSlot = Singleton<HUD>.Instance.cashSlotUI.GetComponent<CashSlotUI>();
             }
             // Never more than the source's current balance.
-            var num = Mathf.Min(__instance.draggedCashAmount, cashInstance.Balance);
-            if (num > 0f)
+            var cashToMove = Mathf.Min(__instance.draggedCashAmount, cashInstance.Balance);
+            if (cashToMove > 0f)
             {
 
                 var num2 = (float) CashItemLimit;
-                var num3 = num;
+                var movedCash = cashToMove;
 
                 if (__instance.HoveredSlot.assignedSlot.ItemInstance != null)
                 {
@@ -274,30 +274,30 @@ public static class CashPatches
                         Logger.Error("EndCashDrag: HoveredSlot.assignedSlot.ItemInstance is not CashInstance");
 
                     // Same caps as quick move. Example: a target holding 900 with limit 1000 and
-                    // num 500 takes 100, and 400 stays in the source.
-                    num3 = __instance.HoveredSlot.assignedSlot.Is<CashSlot>(out _) ? Mathf.Min(num, float.MaxValue - replicatedCashInstance.Balance) : Mathf.Min(num, num2 - replicatedCashInstance.Balance);
-                    replicatedCashInstance.ChangeBalance(num3);
+                    // cashToMove 500 takes 100, and 400 stays in the source.
+                    movedCash = __instance.HoveredSlot.assignedSlot.Is<CashSlot>(out _) ? Mathf.Min(cashToMove, float.MaxValue - replicatedCashInstance.Balance) : Mathf.Min(cashToMove, num2 - replicatedCashInstance.Balance);
+                    replicatedCashInstance.ChangeBalance(movedCash);
                     __instance.HoveredSlot.assignedSlot.ReplicateStoredInstance();
                 }
                 else
                 {
-                    if (!Registry.GetItem("cash").GetDefaultInstance().Is(out CashInstance cashInstance1))
+                    if (!Registry.GetItem("cash").GetDefaultInstance().Is(out CashInstance defaultCashInstance))
                         Logger.Error("EndCashDrag: failed to get default CashInstance");
                     // An empty target takes the whole amount, which the start of the drag already
                     // capped at CashItemLimit.
-                    cashInstance1.SetBalance(num3);
-                    __instance.HoveredSlot.assignedSlot.SetStoredItem(cashInstance1);
+                    defaultCashInstance.SetBalance(movedCash);
+                    __instance.HoveredSlot.assignedSlot.SetStoredItem(defaultCashInstance);
                 }
 
-                // The source is cleared only when num3 covers its balance; otherwise it is reduced
-                // by num3.
-                if (num3 >= cashInstance.Balance)
+                // The source is cleared only when movedCash covers its balance; otherwise it is
+                // reduced by movedCash.
+                if (movedCash >= cashInstance.Balance)
                 {
                     __instance.draggedSlot.assignedSlot.ClearStoredInstance();
                 }
                 else
                 {
-                    cashInstance.ChangeBalance(-num3);
+                    cashInstance.ChangeBalance(-movedCash);
                     __instance.draggedSlot.assignedSlot.ReplicateStoredInstance();
                 }
             }
@@ -318,18 +318,18 @@ public static class CashPatches
     [HarmonyPrefix]
     private static bool UpdateCashDragAmount(ItemUIManager __instance, CashInstance instance)
     {
-        // Step sizes paired with the thresholds in array2. At 100 or more a scroll steps by 50, at
+        // Step sizes paired with the thresholds. At 100 or more a scroll steps by 50, at
         // 10 or more by 10, and otherwise by 1.
-        var array = new[] { 50f, 10f, 1f };
-        var array2 = new[] { 100f, 10f, 1f };
-        var num = 0f;
+        var steps = new[] { 50f, 10f, 1f };
+        var thresholds = new[] { 100f, 10f, 1f };
+        var step = 0f;
         if (GameInput.MouseScrollDelta > 0f)
         {
-            for (var i = 0; i < array.Length; i++)
+            for (var i = 0; i < steps.Length; i++)
             {
-                if (__instance.draggedCashAmount >= array2[i])
+                if (__instance.draggedCashAmount >= thresholds[i])
                 {
-                    num = array[i];
+                    step = steps[i];
                     break;
                 }
             }
@@ -338,11 +338,11 @@ public static class CashPatches
         {
             // Scrolling down uses a strict comparison. From exactly 100 the step is 10 (down to
             // 90), from 10 it is 1, and at 1 or below nothing changes.
-            for (var j = 0; j < array.Length; j++)
+            for (var j = 0; j < steps.Length; j++)
             {
-                if (__instance.draggedCashAmount > array2[j])
+                if (__instance.draggedCashAmount > thresholds[j])
                 {
-                    num = -array[j];
+                    step = -steps[j];
                     break;
                 }
             }
@@ -350,9 +350,9 @@ public static class CashPatches
 
         // The result stays between 1 and the smaller of balance and CashItemLimit. Example: 980
         // scrolled up by 50 with limit 1000 gives 1000.
-        if (!Mathf.Approximately(num, 0f))
+        if (!Mathf.Approximately(step, 0f))
             __instance.draggedCashAmount =
-                Mathf.Clamp(__instance.draggedCashAmount + num, 1f, 
+                Mathf.Clamp(__instance.draggedCashAmount + step, 1f, 
                     Mathf.Min(instance.Balance, CashItemLimit));
         return false;
     }
@@ -377,11 +377,11 @@ public static class CashPatches
         __instance.HoveredSlot = null;
         if (__instance.DraggingEnabled)
         {
-            var eCursorType = CursorManager.ECursorType.Default;
+            var cursorType = CursorManager.ECursorType.Default;
             __instance.HoveredSlot = __instance.GetHoveredItemSlot();
             if (__instance.HoveredSlot != null && __instance.CanDragFromSlot(__instance.HoveredSlot))
             {
-                eCursorType = CursorManager.ECursorType.OpenHand;
+                cursorType = CursorManager.ECursorType.OpenHand;
             }
 
             // The hovered slot's info panel opens only when nothing is dragged and the slot has
@@ -408,7 +408,7 @@ public static class CashPatches
 
             if (__instance.draggedSlot != null)
             {
-                eCursorType = CursorManager.ECursorType.Grab;
+                cursorType = CursorManager.ECursorType.Grab;
                 // The drag ends once primary, secondary and middle buttons are all released.
                 if (!GameInput.GetButton(GameInput.ButtonCode.PrimaryClick) && !GameInput.GetButton(GameInput.ButtonCode.SecondaryClick) && !GameInput.GetButton(GameInput.ButtonCode.MiddleClick))
                 {
@@ -420,7 +420,7 @@ public static class CashPatches
                 __instance.SlotClicked(__instance.HoveredSlot);
             }
 
-            Singleton<CursorManager>.Instance.SetCursorAppearance(eCursorType);
+            Singleton<CursorManager>.Instance.SetCursorAppearance(cursorType);
         }
         // Scrolling changes the amount only for custom-amount drags. Cash moves in steps; other
         // items move by 1, kept between 1 and the slot quantity.
