@@ -57,7 +57,7 @@ public static class CashPatches
             Logger.Debug("StartDragCash: secondary click");
             __instance.draggedAmount = 1;
             __instance.draggedCashAmount =
-                Mathf.Min(cashInstance.Balance, (float)Mathf.Floor(CashItemLimit / 10f));
+                Mathf.Min(cashInstance.Balance, Mathf.Floor(CashItemLimit / 10f));
             __instance.mouseOffset += new Vector2(-10f, -15f);
             __instance.customDragAmount = true;
         }
@@ -265,7 +265,6 @@ public static class CashPatches
             if (cashToMove > 0f)
             {
 
-                var num2 = (float) CashItemLimit;
                 var movedCash = cashToMove;
 
                 if (__instance.HoveredSlot.assignedSlot.ItemInstance != null)
@@ -275,7 +274,7 @@ public static class CashPatches
 
                     // Same caps as quick move. Example: a target holding 900 with limit 1000 and
                     // cashToMove 500 takes 100, and 400 stays in the source.
-                    movedCash = __instance.HoveredSlot.assignedSlot.Is<CashSlot>(out _) ? Mathf.Min(cashToMove, float.MaxValue - replicatedCashInstance.Balance) : Mathf.Min(cashToMove, num2 - replicatedCashInstance.Balance);
+                    movedCash = __instance.HoveredSlot.assignedSlot.Is<CashSlot>(out _) ? Mathf.Min(cashToMove, float.MaxValue - replicatedCashInstance.Balance) : Mathf.Min(cashToMove, CashItemLimit - replicatedCashInstance.Balance);
                     replicatedCashInstance.ChangeBalance(movedCash);
                     __instance.HoveredSlot.assignedSlot.ReplicateStoredInstance();
                 }
