@@ -20,10 +20,10 @@ internal static class DryingRackPatches
     }
 
     /// <summary>
-    /// Applies current to every active rack with a start-threshold configuration, and x is unused.
-    /// Racks created later get the value from the Awake postfix.
+    /// Applies current to every active rack with a start-threshold configuration, and previous is
+    /// unused. Racks created later get the value from the Awake postfix.
     /// </summary>
-    internal static void ApplyCustomLimitRuntime(int x, int current)
+    internal static void ApplyCustomLimitRuntime(int previous, int current)
     {
         var dryingRacks = Object.FindObjectsOfType<DryingRack>();
         foreach (var dryingRack in dryingRacks)

@@ -20,10 +20,10 @@ internal static class MixingStationPatches
     }
     
     /// <summary>
-    /// Applies current to every active station with a start-threshold configuration, and x is
+    /// Applies current to every active station with a start-threshold configuration, and previous is
     /// unused. Stations initialized later get the value from the postfix above.
     /// </summary>
-    internal static void ApplyCustomLimitRuntime(int x, int current)
+    internal static void ApplyCustomLimitRuntime(int previous, int current)
     {
         var mixingStations = Object.FindObjectsOfType<MixingStation>();
         foreach (var mixingStation in mixingStations)
